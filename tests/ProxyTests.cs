@@ -54,6 +54,8 @@ public class ProxyTests
         Assert.Equal("old", Run(dir));
         File.SetLastWriteTime(template, File.GetLastWriteTime(Proxy(dir)).AddMinutes(1));
         Assert.Equal("new", Run(dir));
+        File.Delete(template);
+        Assert.Equal("new", Run(dir));
     }
 
     [Fact]

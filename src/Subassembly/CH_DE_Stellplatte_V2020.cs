@@ -33,8 +33,6 @@ namespace Subassembly
                     if (dt1 < dt2)
                         bCreateFile = true;
                 }
-                else
-                    return;
             }
 
             if (bCreateFile)
