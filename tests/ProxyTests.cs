@@ -65,4 +65,12 @@ public class ProxyTests
         Assert.Contains("Failed to compile assembly from source!", Run(dir));
         Assert.False(File.Exists(Proxy(dir)));
     }
+
+    [Fact]
+    public void ProxyWithoutTheClassReportsWhyItDidNotLoad()
+    {
+        string output = Run(Host("public class Other {}"));
+        Assert.Contains("Failed to load the proxy assembly!", output);
+        Assert.Contains("TypeLoadException", output);
+    }
 }

@@ -62,8 +62,9 @@ namespace Subassembly
                 _GetOutputParametersMethod = typAssembly.GetMethod("GetOutputParameters");
                 _subassemblyProxy = Activator.CreateInstance(typAssembly);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                throw new ApplicationException("Failed to load the proxy assembly!", ex);
             }
         }
 
