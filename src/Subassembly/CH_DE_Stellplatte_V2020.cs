@@ -16,8 +16,8 @@ namespace Subassembly
 
         static CH_DE_Stellplatte_V2020()
         {
-            string proxyDLL = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-            string proxyFile = Path.Combine(proxyDLL, "cb2193e4cf764de7be739cf4630b9c37_" + "Proxy.dll");
+            string proxyFolder = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+            string proxyFile = Path.Combine(proxyFolder, "cb2193e4cf764de7be739cf4630b9c37_" + "Proxy.dll");
             string tplFile = Path.GetDirectoryName(Application.ExecutablePath);
             tplFile = Path.Combine(tplFile, "ProxyDllTemplate.tpl");
 
