@@ -55,12 +55,12 @@ namespace Subassembly
             try
             {
                 Assembly DLLAssembly = Assembly.LoadFrom(dllFile);
-                Type typAssembly = DLLAssembly.GetType("Autodesk.SubassemblyComposer.CivilRuntime.CH_DE_Stellplatte_V2020", true);
-                _DrawMethod = typAssembly.GetMethod("Draw");
-                _GetLogicalNamesMethod = typAssembly.GetMethod("GetLogicalNames");
-                _GetInputParametersMethod = typAssembly.GetMethod("GetInputParameters");
-                _GetOutputParametersMethod = typAssembly.GetMethod("GetOutputParameters");
-                _subassemblyProxy = Activator.CreateInstance(typAssembly);
+                Type proxyType = DLLAssembly.GetType("Autodesk.SubassemblyComposer.CivilRuntime.CH_DE_Stellplatte_V2020", true);
+                _DrawMethod = proxyType.GetMethod("Draw");
+                _GetLogicalNamesMethod = proxyType.GetMethod("GetLogicalNames");
+                _GetInputParametersMethod = proxyType.GetMethod("GetInputParameters");
+                _GetOutputParametersMethod = proxyType.GetMethod("GetOutputParameters");
+                _subassemblyProxy = Activator.CreateInstance(proxyType);
             }
             catch (Exception ex)
             {
